@@ -1,0 +1,28 @@
+using System;
+using System.Globalization;
+
+namespace JalreNex
+{
+    internal static class Lang
+    {
+        /// <summary>
+        /// Read once when the type loads; changing the environment afterwards has no effect.
+        /// </summary>
+        public static bool IsTurkish = Detect();
+
+        private static bool Detect()
+        {
+            string env = Environment.GetEnvironmentVariable("RMS_LANG");
+            // A nonempty RMS_LANG wins over the UI culture; only values starting with "tr" pick
+            // Turkish.
+            if (!string.IsNullOrEmpty(env)) return env.StartsWith("tr", StringComparison.OrdinalIgnoreCase);
+            return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "tr";
+        }
+
+        public static string Code { get { return IsTurkish ? "tr" : "en"; } }
+
+        public static string Pick(string tr, string en) { return IsTurkish ? tr : en; }
+
+        public static CultureInfo Num { get { return IsTurkish ? new CultureInfo("tr-TR") : CultureInfo.InvariantCulture; } }
+    }
+}
