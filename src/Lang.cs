@@ -8,7 +8,7 @@ namespace JalreNex
         /// <summary>
         /// Read once when the type loads; changing the environment afterwards has no effect.
         /// </summary>
-        public static bool IsTurkish = Detect();
+        public static bool Tr = Detect();
 
         private static bool Detect()
         {
@@ -19,10 +19,10 @@ namespace JalreNex
             return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "tr";
         }
 
-        public static string Code { get { return IsTurkish ? "tr" : "en"; } }
+        public static string Code { get { return Tr ? "tr" : "en"; } }
 
-        public static string Pick(string tr, string en) { return IsTurkish ? tr : en; }
+        public static string T(string tr, string en) { return Tr ? tr : en; }
 
-        public static CultureInfo Num { get { return IsTurkish ? new CultureInfo("tr-TR") : CultureInfo.InvariantCulture; } }
+        public static CultureInfo Num { get { return Tr ? new CultureInfo("tr-TR") : CultureInfo.InvariantCulture; } }
     }
 }

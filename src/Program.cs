@@ -11,9 +11,6 @@ namespace JalreNex
         [STAThread]
         static void Main(string[] args)
         {
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
-
             string session = SessionFromArgs(args);
             string demo = null;
             string shot = null;
@@ -34,6 +31,9 @@ namespace JalreNex
                     return;
                 }
             }
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
 
             // Keep a stable copy so the protocol link keeps working after we close
             if (demo == null) Installer.EnsureInstalled();

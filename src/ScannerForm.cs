@@ -1265,8 +1265,10 @@ namespace JalreNex
 
     static void OpenUrl(string url)
     {
-      // Shell execute hands the URL to the default browser; a failure to launch is ignored.
-      try { Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); } catch { }
+      // Shell execute hands the URL to the default browser; where it can't, as under Mono on Linux,
+      // xdg-open gets it. A failure to launch is ignored.
+      try { Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); }
+      catch { try { Process.Start("xdg-open", "\"" + url + "\""); } catch { } }
     }
 
     void Copy(string text, RmsButton b, string label)
@@ -1357,7 +1359,7 @@ namespace JalreNex
         if (t.SystemDriveSizeGB > 0)
           sb.Append("  " + Lang.T("Sistem diski", "System drive") + ": " + t.SystemDriveFreeGB.ToString("0", Lang.Num) + " GB " + Lang.T("boş", "free") + " / " + t.SystemDriveSizeGB.ToString("0", Lang.Num) + " GB" + n);
         if (t.BatteryHealthPct != null)
-          sb.Append(string.Format("  {0}: %{1}{2}{3}", Lang.T("Batarya sağlığı", "Battery health"), t.BatteryHealthPct, t.BatteryCycles != null ? ", " + t.BatteryCycles + Lang.T(" şarj döngüsü", " charge cycles") : "", n));
+          sb.Append(string.Format("  {0}: {1}{2}{3}", Lang.T("Batarya sağlığı", "Battery health"), Lang.T("%" + t.BatteryHealthPct, t.BatteryHealthPct + "%"), t.BatteryCycles != null ? ", " + t.BatteryCycles + Lang.T(" şarj döngüsü", " charge cycles") : "", n));
         if (!string.IsNullOrEmpty(t.BiosVersion))
           sb.Append("  BIOS: " + t.BiosVendor + " " + t.BiosVersion + (t.BiosDate != null ? " (" + t.BiosDate + ")" : "") + n);
         sb.Append("  " + Lang.T("Fare ivmesi", "Mouse acceleration") + ": " + yes(t.MouseAccel) + ", " + Lang.T("Arka planda oyun kaydı", "Background game recording") + ": " + yes(t.GameDvr) + ", " + Lang.T("Bellek Bütünlüğü", "Memory Integrity") + ": " + yes(t.MemoryIntegrity) + n);
@@ -1377,9 +1379,9 @@ namespace JalreNex
         sb.Append(string.Format("  {0}: {1} ({2} {3}){4}", Lang.T("Çok çekirdek", "Multi-core"), r.Bench.MultiThreadScore.ToString("N0", Lang.Num), r.Bench.ThreadsUsed, Lang.T("iş parçacığı", "threads"), n));
         if (r.Bench.MemoryGBs > 0) sb.Append("  " + Lang.T("Bellek hızı", "Memory speed") + ": " + r.Bench.MemoryGBs.ToString("0.0", Lang.Num) + " GB/s" + n);
         // A negative background load means it was not measured, and the line is left out.
-        if (r.Bench.BackgroundCpuPct >= 0) sb.Append("  " + Lang.T("Test öncesi arka plan yükü", "Background load before test") + ": %" + r.Bench.BackgroundCpuPct.ToString("0", Lang.Num) + n);
-        if (r.Bench.ClockLimitPct > 0) sb.Append(string.Format("  {0}: %{1} ({2} %{3}){4}", Lang.T("Yük altında hız sınırı", "Clock limit under load"), r.Bench.ClockLimitPct, Lang.T("anlık", "current"), r.Bench.ClockPct, n));
-        sb.Append("  " + Lang.T("Süre", "Duration") + ": " + (r.Bench.DurationMs / 1000.0).ToString("0.0", Lang.Num) + " sn" + n);
+        if (r.Bench.BackgroundCpuPct >= 0) sb.Append("  " + Lang.T("Test öncesi arka plan yükü", "Background load before test") + ": " + Lang.T("%", "") + r.Bench.BackgroundCpuPct.ToString("0", Lang.Num) + Lang.T("", "%") + n);
+        if (r.Bench.ClockLimitPct > 0) sb.Append(string.Format("  {0}: {1} ({2} {3}){4}", Lang.T("Yük altında hız sınırı", "Clock limit under load"), Lang.T("%" + r.Bench.ClockLimitPct, r.Bench.ClockLimitPct + "%"), Lang.T("anlık", "current"), Lang.T("%" + r.Bench.ClockPct, r.Bench.ClockPct + "%"), n));
+        sb.Append("  " + Lang.T("Süre", "Duration") + ": " + (r.Bench.DurationMs / 1000.0).ToString("0.0", Lang.Num) + Lang.T(" sn", " s") + n);
       }
 
       if (r.Warnings.Count > 0)

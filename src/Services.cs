@@ -148,6 +148,8 @@ namespace JalreNex
     public static class Api
     {
         static readonly HttpClient Http = CreateClient();
+        // RMS_API, when set, points the scanner at another scoring server, such as a local stand-in.
+        static string Server { get { string v = Environment.GetEnvironmentVariable("RMS_API"); return string.IsNullOrEmpty(v) ? "https://scores.example" : v; } }
         static HttpClient CreateClient()
         {
             var c = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
@@ -204,7 +206,7 @@ namespace JalreNex
             var req = new StringContent("");
             req.Headers.Add("x-rms-lang", Lang.Code);
             // The same content object is reused on every retry attempt.
-            var res = await SendWithRetry(() => Http.PostAsync("https://scores.example/api/session", req));
+            var res = await SendWithRetry(() => Http.PostAsync(Server + "/api/session", req));
             var d = ParseOrThrow(await res.Content.ReadAsStringAsync(), (int)res.StatusCode);
             if (!res.IsSuccessStatusCode)
                 throw new Exception(Lang.T("Oturum açılamadı (", "Couldn’t start a session (") + (int)res.StatusCode + ").");
@@ -215,14 +217,14 @@ namespace JalreNex
         {
             // Fire-and-forget notice. All failures, including network errors, are swallowed and
             // the response is ignored.
-            try { await Http.PostAsync("https://scores.example/api/session/" + Uri.EscapeDataString(session) + "/opened", new StringContent("")); }
+            try { await Http.PostAsync(Server + "/api/session/" + Uri.EscapeDataString(session) + "/opened", new StringContent("")); }
             catch { }
         }
 
         public static async Task<UploadResult> Upload(string session, string json)
         {
             var res = await SendWithRetry(() => Http.PostAsync(
-                "https://scores.example/api/report?s=" + Uri.EscapeDataString(session),
+                Server + "/api/report?s=" + Uri.EscapeDataString(session),
                 new StringContent(json, Encoding.UTF8, "application/json")));
             var d = ParseOrThrow(await res.Content.ReadAsStringAsync(), (int)res.StatusCode);
             if (!res.IsSuccessStatusCode)

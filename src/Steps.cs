@@ -11,19 +11,19 @@ namespace JalreNex
         {
             switch (k)
             {
-                case "cpu": return Lang.Pick("İşlemci", "CPU");
-                case "gpu": return Lang.Pick("Ekran kartı", "Graphics card");
-                case "ram": return Lang.Pick("Bellek (RAM)", "Memory (RAM)");
-                case "sys": return Lang.Pick("Sistem ve anakart", "System and motherboard");
-                case "disk": return Lang.Pick("Diskler", "Drives");
-                case "display": return Lang.Pick("Ekran ve monitör", "Display and monitor");
-                case "peripherals": return Lang.Pick("Mouse, klavye, kulaklık", "Mouse, keyboard, headset");
-                case "os": return Lang.Pick("İşletim sistemi", "Operating system");
-                case "tweaks": return Lang.Pick("Oyun ayarları ve BIOS", "Gaming settings and BIOS");
-                case "games": return Lang.Pick("Yüklü oyunlar", "Installed games");
+                case "cpu": return Lang.T("İşlemci", "CPU");
+                case "gpu": return Lang.T("Ekran kartı", "Graphics card");
+                case "ram": return Lang.T("Bellek (RAM)", "Memory (RAM)");
+                case "sys": return Lang.T("Sistem ve anakart", "System and motherboard");
+                case "disk": return Lang.T("Diskler", "Drives");
+                case "display": return Lang.T("Ekran ve monitör", "Display and monitor");
+                case "peripherals": return Lang.T("Mouse, klavye, kulaklık", "Mouse, keyboard, headset");
+                case "os": return Lang.T("İşletim sistemi", "Operating system");
+                case "tweaks": return Lang.T("Oyun ayarları ve BIOS", "Gaming settings and BIOS");
+                case "games": return Lang.T("Yüklü oyunlar", "Installed games");
                 // Bench.Run's fixed sleeps and timed windows alone total 11.3 s, plus five memory
                 // rounds of at least 350 ms each.
-                case "bench": return Lang.Pick("Performans testi (~15 sn)", "Performance test (~15 s)");
+                case "bench": return Lang.T("Performans testi (~15 sn)", "Performance test (~15 s)");
                 default: return k;
             }
         }
