@@ -17,18 +17,16 @@ namespace JalreNex.Tests
         public static readonly string Machine = Path.Combine(Root, "stubs", "machine.json");
         public static readonly string Exe = typeof(Scanner).Assembly.Location;
 
-        static readonly Lazy<KeyValuePair<List<string>, ScanReport>> scanned = new Lazy<KeyValuePair<List<string>, ScanReport>>(() =>
-        {
-            var keys = new List<string>();
-            var r = Scanner.Run(keys.Add);
-            return new KeyValuePair<List<string>, ScanReport>(keys, r);
-        });
+        static readonly Lazy<ScanReport> scanned = new Lazy<ScanReport>(() =>
+            Scanner.Run(k => { ScannedKeys.Add(k); if (k == "done") CurrentAtDone = Scanner.Current; }));
 
         static Repo() { Environment.SetEnvironmentVariable("WMI_DATA", Machine); }
 
-        /// One scan of stubs/machine.json, shared by the tests that need a scanned report.
-        public static ScanReport Scanned { get { return scanned.Value.Value; } }
-        public static List<string> ScannedKeys { get { return scanned.Value.Key; } }
+        /// One scan of stubs/machine.json, shared by the tests that need a scanned report, with the
+        /// keys it reported and what Scanner.Current held when it reported "done".
+        public static ScanReport Scanned { get { return scanned.Value; } }
+        public static readonly List<string> ScannedKeys = new List<string>();
+        public static ScanReport CurrentAtDone;
 
         static string FindRoot()
         {

@@ -12,6 +12,7 @@ namespace JalreNex.Tests
         {
             var r = Repo.Scanned;
             Assert.Equal(Steps.Keys.Concat(new[] { "done" }), Repo.ScannedKeys);
+            Assert.Same(r, Repo.CurrentAtDone);
             Assert.Empty(r.Warnings);
             Assert.Equal("AMD Ryzen 5 5600X 6-Core Processor", r.Cpu.Name);
             Assert.Equal(12, r.Cpu.Threads);
