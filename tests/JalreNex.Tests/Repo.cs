@@ -53,15 +53,10 @@ namespace JalreNex.Tests
         /// Starts the built program under mono with the machine file and any other variables.
         public static Process Start(string args, params string[] env)
         {
-            var p = new ProcessStartInfo("mono", "\"" + Exe + "\" " + args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            var p = new ProcessStartInfo("mono", "\"" + Exe + "\" " + args) { UseShellExecute = false };
             p.EnvironmentVariables["WMI_DATA"] = Machine;
             for (int i = 0; i + 1 < env.Length; i += 2) p.EnvironmentVariables[env[i]] = env[i + 1];
-            var proc = Process.Start(p);
-            proc.OutputDataReceived += (s, e) => { };
-            proc.ErrorDataReceived += (s, e) => { };
-            proc.BeginOutputReadLine();
-            proc.BeginErrorReadLine();
-            return proc;
+            return Process.Start(p);
         }
 
         /// Runs the built program and waits for it to end by itself.
