@@ -220,7 +220,7 @@ namespace JalreNex
           _step = -1;
           await StartScan();
         }
-        else await SendAsync(null, true);          // direct run: create a session and send
+        else await SendAsync(_session, _session == null);   // a browser run resends to its session
       }
     }
 

@@ -203,10 +203,9 @@ namespace JalreNex
 
         public static async Task<string> CreateSession()
         {
-            var req = new StringContent("");
-            req.Headers.Add("x-rms-lang", Lang.Code);
-            // The same content object is reused on every retry attempt.
-            var res = await SendWithRetry(() => Http.PostAsync(Server + "/api/session", req));
+            // A new content object for each attempt: the client disposes the one it has sent.
+            Func<StringContent> req = () => { var c = new StringContent(""); c.Headers.Add("x-rms-lang", Lang.Code); return c; };
+            var res = await SendWithRetry(() => Http.PostAsync(Server + "/api/session", req()));
             var d = ParseOrThrow(await res.Content.ReadAsStringAsync(), (int)res.StatusCode);
             if (!res.IsSuccessStatusCode)
                 throw new Exception(Lang.T("Oturum açılamadı (", "Couldn’t start a session (") + (int)res.StatusCode + ").");

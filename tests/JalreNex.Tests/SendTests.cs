@@ -62,29 +62,33 @@ namespace JalreNex.Tests
         }
 
         [Fact]
-        public void AUsedSessionShowsItsErrorAndTryAgainSendsAndOpensTheResult()
+        public void ASendErrorIsShownAndTryAgainSendsAndOpensTheResult()
         {
-            string used = Api.CreateSession().Result;
-            Api.Upload(used, Json.Serialize(new ScanReport { Cpu = new CpuInfo() })).Wait();
             // A stand-in xdg-open that records the address it was handed.
             string bin = Repo.TempDir(), opened = Path.Combine(bin, "opened");
             File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > '" + opened + "'\n");
             Process.Start("chmod", "+x \"" + Path.Combine(bin, "xdg-open") + "\"").WaitForExit();
             string path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            var errorField = typeof(ScannerForm).GetField("_error", BindingFlags.NonPublic | BindingFlags.Instance);
             string error = null;
             try
             {
-                Repo.OnForm(() => new ScannerForm(used), async form =>
+                Repo.OnForm(() => new ScannerForm(null), async form =>
                 {
+                    Environment.SetEnvironmentVariable("RMS_API", _server.Address + "/elsewhere");
+                    await Repo.Press(form, "See my report");
+                    for (int i = 0; i < 300 && error == null; i++, await System.Threading.Tasks.Task.Delay(100))
+                        error = (string)errorField.GetValue(form);
+                    Environment.SetEnvironmentVariable("RMS_API", _server.Address);
                     await Repo.Press(form, "Try again");
-                    error = (string)typeof(ScannerForm).GetField("_error", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                     for (int i = 0; i < 300 && !File.Exists(opened); i++) await System.Threading.Tasks.Task.Delay(100);
                 });
             }
             finally { Environment.SetEnvironmentVariable("PATH", path); }
-            Assert.Equal("This scan was already sent. Click Scan on the site again.", error);
-            var sent = _server.Sessions.Values.Single(x => x.Result != null && x.Report.Contains("RTX 3060"));
+            Assert.Equal("Unexpected response from the server (404).", error);
+            var sent = _server.Sessions.Values.Single(x => x.Result != null);
+            Assert.Contains("RTX 3060", sent.Report);
             Assert.Equal(sent.Result["url"], File.ReadAllText(opened).Trim());
         }
 
