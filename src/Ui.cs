@@ -27,7 +27,7 @@ namespace JalreNex
         {
             // Thresholds are tested from the highest down, so each band runs from its bound up to
             // the next one; anything below 3000 is red.
-            return p >= 9000 ? Hex("#A78BFA") : p >= 8000 ? Hex("#22D3EE") : p >= 6500 ? Hex("#34D399") : p >= 5000 ? Hex("#FACC15") : p >= 3000 ? Hex("#FB923C") : Hex("#F87171");
+            return p >= 9000 ? Hex("#A78BFA") : p >= 8000 ? Hex("#22D3EE") : p >= 6500 ? Hex("#34D399") : p >= 5000 ? Hex("#FACC15") : p >= 3000 ? Hex("#FB923C") : Bad;
         }
 
         public static GraphicsPath Round(RectangleF r, float rad)
@@ -60,7 +60,7 @@ namespace JalreNex
             using (GraphicsPath shield = new GraphicsPath())
             using (GraphicsPath inner = new GraphicsPath())
             using (SolidBrush gold = new SolidBrush(Hex("#E2AE1E")))
-            using (SolidBrush dark = new SolidBrush(Hex("#141820")))
+            using (SolidBrush dark = new SolidBrush(Surface))
             using (Pen spark = new Pen(Color.White, 2.6f))
             {
                 shield.AddLine(16f, 1f, 30f, 7.3f);
@@ -182,7 +182,7 @@ namespace JalreNex
                 ink = Ui.Muted;
             }
             else if (_down) fill = ControlPaint.Dark(fill, 0.05f);
-            else if (_hover) fill = Primary ? Ui.Hex("#F7D35C") : Ui.Hex("#232937");
+            else if (_hover) fill = Primary ? Ui.Hex("#F7D35C") : Ui.Line;
             // Radius Height / 2.6 gives a corner diameter of about 0.77 of the height. Enabled
             // primary buttons get a top-to-bottom gradient from a lighter tint down to the fill.
             using (GraphicsPath path = Ui.Round(r, Height / 2.6f))
