@@ -509,21 +509,21 @@ namespace JalreNex
       // ambient glow in the corner (the site's texture)
       Color glow = _state == State.Done && _up != null ? Ui.ScoreColor(_up.Points)
         : _state == State.Error ? Ui.Bad : Ui.Gold;
-      using (var p = new System.Drawing.Drawing2D.GraphicsPath())
+      using (var p = new GraphicsPath())
       {
         // Centred well off the right edge, so only a soft part of the glow falls inside the
         // window.
         p.AddEllipse(w * 0.40f, -h * 0.5f, w * 0.95f, h * 1.0f);
-        using (var b = new System.Drawing.Drawing2D.PathGradientBrush(p))
+        using (var b = new PathGradientBrush(p))
         {
           b.CenterColor = Color.FromArgb(52, glow); b.SurroundColors = new[] { Color.FromArgb(0, glow) };
           g.FillPath(b, p);
         }
       }
-      using (var p = new System.Drawing.Drawing2D.GraphicsPath())
+      using (var p = new GraphicsPath())
       {
         p.AddEllipse(-w * 0.35f, h * 0.55f, w * 0.8f, h * 0.8f);
-        using (var b = new System.Drawing.Drawing2D.PathGradientBrush(p))
+        using (var b = new PathGradientBrush(p))
         {
           b.CenterColor = Color.FromArgb(18, Ui.Hex("#22D3EE")); b.SurroundColors = new[] { Color.FromArgb(0, Ui.Hex("#22D3EE")) };
           g.FillPath(b, p);
@@ -704,10 +704,10 @@ namespace JalreNex
       var ring = new RectangleF(cx - gs / 2f + stroke, cy - gs / 2f + stroke, gs - stroke * 2f, gs - stroke * 2f);
 
       // reactor glow behind the ring
-      using (var p2 = new System.Drawing.Drawing2D.GraphicsPath())
+      using (var p2 = new GraphicsPath())
       {
         p2.AddEllipse(cx - gs * 0.62f, cy - gs * 0.62f, gs * 1.24f, gs * 1.24f);
-        using (var b = new System.Drawing.Drawing2D.PathGradientBrush(p2))
+        using (var b = new PathGradientBrush(p2))
         {
           b.CenterColor = Color.FromArgb(40, Ui.Gold);
           b.SurroundColors = new[] { Color.FromArgb(0, Ui.Gold) };
@@ -739,10 +739,10 @@ namespace JalreNex
         using (var grad = new LinearGradientBrush(ring, Ui.Hex("#FB923C"), Ui.Gold, 45f))
         {
           using (var glow = new Pen(Color.FromArgb(55, Ui.Gold), stroke * 2f)
-            { StartCap = System.Drawing.Drawing2D.LineCap.Round, EndCap = System.Drawing.Drawing2D.LineCap.Round })
+            { StartCap = LineCap.Round, EndCap = LineCap.Round })
             g.DrawArc(glow, ring, -90, 360f * p);
           using (var arc = new Pen(grad, stroke)
-            { StartCap = System.Drawing.Drawing2D.LineCap.Round, EndCap = System.Drawing.Drawing2D.LineCap.Round })
+            { StartCap = LineCap.Round, EndCap = LineCap.Round })
             g.DrawArc(arc, ring, -90, 360f * p);
         }
       }
@@ -800,7 +800,7 @@ namespace JalreNex
         if (done)
         {
           using (var b = new SolidBrush(Color.FromArgb(45, Ui.Ok))) g.FillEllipse(b, dot);
-          using (var pen = new Pen(Ui.Ok, 2.2f * S) { StartCap = System.Drawing.Drawing2D.LineCap.Round, EndCap = System.Drawing.Drawing2D.LineCap.Round })
+          using (var pen = new Pen(Ui.Ok, 2.2f * S) { StartCap = LineCap.Round, EndCap = LineCap.Round })
             g.DrawLines(pen, new[] { new PointF(dot.X + 6 * S, dot.Y + 11.5f * S), new PointF(dot.X + 9.5f * S, dot.Y + 15 * S), new PointF(dot.X + 16 * S, dot.Y + 7.5f * S) });
         }
         else if (active)
@@ -903,10 +903,10 @@ namespace JalreNex
       // always drawn so the cap stays visible.
       float sweep = Math.Max(1f, 270f * Math.Min(1f, pts / 10000f) * eased);
 
-      using (var p = new System.Drawing.Drawing2D.GraphicsPath())
+      using (var p = new GraphicsPath())
       {
         p.AddEllipse(gx - gd * 0.2f, gy - gd * 0.2f, gd * 1.4f, gd * 1.4f);
-        using (var b = new System.Drawing.Drawing2D.PathGradientBrush(p))
+        using (var b = new PathGradientBrush(p))
         {
           b.CenterColor = Color.FromArgb((int)(60 * eased), sc);
           b.SurroundColors = new[] { Color.FromArgb(0, sc) };
@@ -929,11 +929,11 @@ namespace JalreNex
             cx + (float)Math.Cos(ang) * r2, cy + (float)Math.Sin(ang) * r2);
       }
 
-      using (var track = new Pen(Ui.Line, stroke) { StartCap = System.Drawing.Drawing2D.LineCap.Round, EndCap = System.Drawing.Drawing2D.LineCap.Round })
+      using (var track = new Pen(Ui.Line, stroke) { StartCap = LineCap.Round, EndCap = LineCap.Round })
         g.DrawArc(track, rim, 135, 270);
-      using (var glow = new Pen(Color.FromArgb(45, sc), stroke * 1.7f) { StartCap = System.Drawing.Drawing2D.LineCap.Round, EndCap = System.Drawing.Drawing2D.LineCap.Round })
+      using (var glow = new Pen(Color.FromArgb(45, sc), stroke * 1.7f) { StartCap = LineCap.Round, EndCap = LineCap.Round })
         g.DrawArc(glow, rim, 135, sweep);
-      using (var arc = new Pen(sc, stroke) { StartCap = System.Drawing.Drawing2D.LineCap.Round, EndCap = System.Drawing.Drawing2D.LineCap.Round })
+      using (var arc = new Pen(sc, stroke) { StartCap = LineCap.Round, EndCap = LineCap.Round })
         g.DrawArc(arc, rim, 135, sweep);
 
       var center = new StringFormat { Alignment = StringAlignment.Center };
