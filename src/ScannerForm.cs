@@ -30,7 +30,7 @@ namespace JalreNex
     /// Segoe UI is drawn bold to come nearer the weight of the SemiBold display face it stands in
     /// for.
     /// </summary>
-    static Font D(float size) => new Font(DisplayFamily, size,
+    static Font DisplayFont(float size) => new Font(DisplayFamily, size,
       DisplayFamily == "Segoe UI" ? FontStyle.Bold : FontStyle.Regular);
 
     protected override void OnHandleCreated(EventArgs e)
@@ -84,12 +84,12 @@ namespace JalreNex
     // Geometry is computed in real pixels from this one factor.
     float S = 1f;
 
-    readonly Font _fTitle = D(24), _fH = D(17), _fBody = new Font("Segoe UI", 10.5f);
+    readonly Font _fTitle = DisplayFont(24), _fH = DisplayFont(17), _fBody = new Font("Segoe UI", 10.5f);
     readonly Font _fSmall = new Font("Segoe UI", 9f), _fLabel = new Font("Segoe UI", 8.5f, FontStyle.Bold);
-    readonly Font _fScore = D(40), _fBrand = D(16), _fStep = new Font("Segoe UI", 10.5f), _fStepOn = new Font("Segoe UI", 10.5f, FontStyle.Bold);
+    readonly Font _fScore = DisplayFont(40), _fBrand = DisplayFont(16), _fStep = new Font("Segoe UI", 10.5f), _fStepOn = new Font("Segoe UI", 10.5f, FontStyle.Bold);
     readonly Font _fTipT = new Font("Segoe UI", 10, FontStyle.Bold), _fNum = new Font("Segoe UI", 9, FontStyle.Bold);
-    readonly Font _fRing = D(46), _fDet = new Font("Segoe UI", 8.5f), _fTier = D(11);
-    readonly Font _fFps = D(20);
+    readonly Font _fRing = DisplayFont(46), _fDet = new Font("Segoe UI", 8.5f), _fTier = DisplayFont(11);
+    readonly Font _fFps = DisplayFont(20);
     readonly Font _fTag = new Font("Segoe UI", 6.5f, FontStyle.Bold);
 
     public ScannerForm(string session, string demo = null, string shot = null)
@@ -544,14 +544,14 @@ namespace JalreNex
       string ver = "Scanner 1.3.0";
       var vsz = g.MeasureString(ver, _fLabel);
       // The pill is sized to the measured text plus 20 px, and right-aligned against the padding.
-      var ver_rect = new RectangleF(w - pad - vsz.Width - 20 * S, 26 * S, vsz.Width + 20 * S, 26 * S);
-      Card(g, ver_rect, Color.FromArgb(160, Ui.Surface2), Ui.Line, 13 * S);
+      var verRect = new RectangleF(w - pad - vsz.Width - 20 * S, 26 * S, vsz.Width + 20 * S, 26 * S);
+      Card(g, verRect, Color.FromArgb(160, Ui.Surface2), Ui.Line, 13 * S);
       using (var b = new SolidBrush(Ui.Muted))
-        g.DrawString(ver, _fLabel, b, ver_rect, new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
+        g.DrawString(ver, _fLabel, b, verRect, new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
 
       // accent bar under the header
-      using (var pen = new LinearGradientBrush(new RectangleF(0, 75 * S, w, 2 * S), Color.FromArgb(170, Ui.Gold), Color.FromArgb(0, Ui.Gold), 0f))
-        g.FillRectangle(pen, 0, 76 * S, w * 0.7f, 1.2f * S);
+      using (var b = new LinearGradientBrush(new RectangleF(0, 75 * S, w, 2 * S), Color.FromArgb(170, Ui.Gold), Color.FromArgb(0, Ui.Gold), 0f))
+        g.FillRectangle(b, 0, 76 * S, w * 0.7f, 1.2f * S);
       using (var pen = new Pen(Color.FromArgb(120, Ui.Line)))
         g.DrawLine(pen, w * 0.7f, 76 * S, w, 76 * S);
 
@@ -985,16 +985,16 @@ namespace JalreNex
         if (_up.Better >= 0)
         {
           // Mixed styling within one line: the percentage is drawn in the score colour.
-          string a = Lang.T("Taranan bilgisayarların ", "Stronger than ");
+          string before = Lang.T("Taranan bilgisayarların ", "Stronger than ");
           string pct = Lang.Tr ? "%" + _up.Better : _up.Better + "%";
           // In Turkish the suffix must agree with how the number is read, so it is chosen by
           // TrAblative.
-          string b2 = Lang.Tr ? "’" + TrAblative(_up.Better) + " güçlü" : " of scanned PCs";
+          string after = Lang.Tr ? "’" + TrAblative(_up.Better) + " güçlü" : " of scanned PCs";
           float x0 = lx;
-          using (var brush = new SolidBrush(Ui.Muted)) { g.DrawString(a, _fBody, brush, x0, py); x0 += g.MeasureString(a, _fBody).Width - 6 * S; }
+          using (var brush = new SolidBrush(Ui.Muted)) { g.DrawString(before, _fBody, brush, x0, py); x0 += g.MeasureString(before, _fBody).Width - 6 * S; }
           // -6 S undoes MeasureString's trailing padding.
           using (var brush = new SolidBrush(sc)) { g.DrawString(pct, _fTipT, brush, x0, py + 0.5f * S); x0 += g.MeasureString(pct, _fTipT).Width - 6 * S; }
-          using (var brush = new SolidBrush(Ui.Muted)) g.DrawString(b2, _fBody, brush, x0, py);
+          using (var brush = new SolidBrush(Ui.Muted)) g.DrawString(after, _fBody, brush, x0, py);
           py += 30 * S;
         }
 
