@@ -834,28 +834,26 @@ namespace JalreNex
       var rows = new List<string[]>();
       var r = _result;
       if (r == null) return rows;
+      var gs = r.Gpus.ToList();
+      // A dedicated card is preferred; an integrated one is shown only when it is the only
+      // adapter.
+      var gpu = gs.FirstOrDefault(x => !x.Integrated) ?? gs.FirstOrDefault();
+      if (gpu != null) rows.Add(new[] { Lang.T("EKRAN KARTI", "GRAPHICS CARD"),
+        gpu.Name + (gpu.VramMB.HasValue && gpu.VramMB.Value >= 1024 ? " · " + Math.Round(gpu.VramMB.Value / 1024d) + " GB" : "") });
+      // Drops the "N-Core Processor" tail, so "AMD Ryzen 7 5700X 8-Core Processor" shows as "AMD
+      // Ryzen 7 5700X".
+      if (r.Cpu != null) rows.Add(new[] { Lang.T("İŞLEMCİ", "CPU"), Regex.Replace(r.Cpu.Name ?? "", @"\s*\d+-Core Processor", "") });
+      if (r.Ram != null && r.Ram.TotalGB > 0)
       {
-        var gs = r.Gpus.ToList();
-        // A dedicated card is preferred; an integrated one is shown only when it is the only
-        // adapter.
-        var gpu = gs.FirstOrDefault(x => !x.Integrated) ?? gs.FirstOrDefault();
-        if (gpu != null) rows.Add(new[] { Lang.T("EKRAN KARTI", "GRAPHICS CARD"),
-          gpu.Name + (gpu.VramMB.HasValue && gpu.VramMB.Value >= 1024 ? " · " + Math.Round(gpu.VramMB.Value / 1024d) + " GB" : "") });
-        // Drops the "N-Core Processor" tail, so "AMD Ryzen 7 5700X 8-Core Processor" shows as "AMD
-        // Ryzen 7 5700X".
-        if (r.Cpu != null) rows.Add(new[] { Lang.T("İŞLEMCİ", "CPU"), Regex.Replace(r.Cpu.Name ?? "", @"\s*\d+-Core Processor", "") });
-        if (r.Ram != null && r.Ram.TotalGB > 0)
-        {
-          var rm = r.Ram.Modules.ToList().FirstOrDefault();
-          rows.Add(new[] { "RAM", Math.Round(r.Ram.TotalGB) + " GB" + (rm != null ? " " + rm.Type + " " + (rm.ConfiguredSpeedMHz > 0 ? rm.ConfiguredSpeedMHz : rm.SpeedMHz) + " MHz" : "") });
-        }
-        var ds = r.Displays.ToList();
-        var d = ds.FirstOrDefault(x => x.Primary) ?? ds.FirstOrDefault();
-        if (d != null) rows.Add(new[] { Lang.T("MONİTÖR", "MONITOR"), (r.MonitorNames.Count > 0 ? r.MonitorNames[0] + " · " : "") + d.Width + "×" + d.Height + " · " + d.RefreshHz + " Hz" });
-        var names = r.Peripherals.ToList().Select(p => p.Receiver ? p.Brand + Lang.T(" kablosuz alıcı", " wireless receiver") : p.Name)
-          .Where(x => !string.IsNullOrEmpty(x)).ToList();
-        if (names.Count > 0) rows.Add(new[] { Lang.T("EKİPMANLAR", "GEAR"), string.Join(" · ", names) });
+        var rm = r.Ram.Modules.ToList().FirstOrDefault();
+        rows.Add(new[] { "RAM", Math.Round(r.Ram.TotalGB) + " GB" + (rm != null ? " " + rm.Type + " " + (rm.ConfiguredSpeedMHz > 0 ? rm.ConfiguredSpeedMHz : rm.SpeedMHz) + " MHz" : "") });
       }
+      var ds = r.Displays.ToList();
+      var d = ds.FirstOrDefault(x => x.Primary) ?? ds.FirstOrDefault();
+      if (d != null) rows.Add(new[] { Lang.T("MONİTÖR", "MONITOR"), (r.MonitorNames.Count > 0 ? r.MonitorNames[0] + " · " : "") + d.Width + "×" + d.Height + " · " + d.RefreshHz + " Hz" });
+      var names = r.Peripherals.ToList().Select(p => p.Receiver ? p.Brand + Lang.T(" kablosuz alıcı", " wireless receiver") : p.Name)
+        .Where(x => !string.IsNullOrEmpty(x)).ToList();
+      if (names.Count > 0) rows.Add(new[] { Lang.T("EKİPMANLAR", "GEAR"), string.Join(" · ", names) });
       return rows;
     }
 
