@@ -434,9 +434,8 @@ namespace JalreNex
       int pad = (int)(32 * S), row = (int)(44 * S), gap = (int)(10 * S);
 
       var visible = new List<RmsButton>();
-      RmsButton primary = _primary, secondary = _secondary;
       // Every button is hidden first; only those added to the visible list below are shown again.
-      _copyText.Visible = _copyJson.Visible = primary.Visible = secondary.Visible = false;
+      _copyText.Visible = _copyJson.Visible = _primary.Visible = _secondary.Visible = false;
 
       if (_details)
       {
